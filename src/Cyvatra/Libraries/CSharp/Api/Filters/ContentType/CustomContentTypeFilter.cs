@@ -1,0 +1,43 @@
+using System;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
+
+namespace Cyvatra.Libraries.CSharp.Api.Filters.ContentType;
+
+/// <summary>
+/// Фильтр определения типа ответа
+/// </summary>
+[AttributeUsage(AttributeTargets.Method)]
+public class CustomContentTypeAttribute : TypeFilterAttribute
+{
+    /// <summary>
+    /// TypeFilterAttribute builds the filter per use and passes contentType to its constructor via
+    /// Arguments.
+    /// </summary>
+    public CustomContentTypeAttribute(string contentType) : base(typeof(CustomContentTypeFilter))
+    {
+        Arguments = new object[] { contentType };
+    }
+}
+
+public sealed class CustomContentTypeFilter : IAsyncResultFilter
+{
+    private readonly string _contentType;
+
+    /// <summary>
+    /// Создает новый экземпляр класса <see cref="CustomContentTypeFilter" />
+    /// </summary>
+    public CustomContentTypeFilter(string contentType)
+    {
+        _contentType = contentType;
+    }
+
+    public async Task OnResultExecutionAsync(ResultExecutingContext context, ResultExecutionDelegate next)
+    {
+        // The content type is set after the result has executed, so it overrides whatever the
+        // result itself set.
+        var resultContext = await next();
+        resultContext.HttpContext.Response.ContentType = _contentType;
+    }
+}
