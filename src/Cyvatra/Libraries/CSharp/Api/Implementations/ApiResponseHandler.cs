@@ -216,6 +216,12 @@ public class ApiResponseHandler
 	private Task CompleteApiResponseAsync(
 		HttpContext context, LogicErrorResponse response, Stream defaultBody)
 	{
+		// Set trace identifier.
+		if (string.IsNullOrWhiteSpace(response.TraceId))
+		{
+			response.TraceId = context.PrepareTraceIdentifier();
+		}
+
 		// Prepare `Content`.
 		var content = response.ToString();
 
