@@ -198,6 +198,7 @@ public class JobTests
 	[Theory]
 	[InlineData("/api/selection")]
 	[InlineData("/api/selection/async")]
+	[InlineData("/api/selection/composite-async")]
 	[InlineData("/api/select-result")]
 	[InlineData("/api/select-result/async")]
 	public async Task SelectionPagesTheItems(string url)

@@ -70,9 +70,9 @@ public class RuleTests
 		Assert.Equal(0, Select(0, 10, 0).Pagination.TotalPages);
 
 		// Take and skip are held within their bounds.
-		var tooMany = Select(250, 250, -5);
-		Assert.Equal((100, 0, 2), (tooMany.Pagination.NextPage.Take, tooMany.Elements.Count() - 100, tooMany.Pagination.NextPage.Page));
-		Assert.Equal(10, tooMany.Elements.First());
+		var clamped = Select(250, 250, -5);
+		Assert.Equal((100, 100), (clamped.Pagination.Count, clamped.Pagination.NextPage.Skip));
+		Assert.Equal(10, clamped.Elements.First());
 		Assert.Equal(5, Select(25, 0, 0, minimumTake: 5).Pagination.Count);
 		Assert.Equal(1, Select(25, 0, 0, minimumTake: 0).Pagination.Count);
 	}

@@ -195,6 +195,10 @@ public class TestController(ItemsDb db) : BaseApiController
 	public async Task<ActionResult> SelectionAsync([FromQuery] Models.Selection.SelectParameters parameters) =>
 		Responses.Ok(await Implementations.Selection.SelectResult.BuildAsync(db.Items.OrderBy(item => item.Id), parameters, item => item.Id));
 
+	[HttpGet("selection/composite-async")]
+	public async Task<ActionResult> SelectionCompositeAsync([FromQuery] Models.Selection.SelectParameters parameters) =>
+		Responses.Ok(await Implementations.Selection.SelectResult.BuildCompositeAsync(db.Items.OrderBy(item => item.Id), parameters, items => items.Select(item => item.Id)));
+
 	[HttpGet("select-result")]
 	public ActionResult SelectResult([FromQuery] Models.SelectResult.SelectParameters parameters) =>
 		Responses.Ok(Implementations.SelectResult.SelectResult.Build(Numbers, parameters, number => number));
