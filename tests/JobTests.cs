@@ -71,6 +71,7 @@ public class JobTests
 		Assert.Equal(HttpStatusCode.InternalServerError, failure.StatusCode);
 		Assert.Equal(500, (int)failureBody["status_code"]);
 		Assert.Equal("Internal Server Error", (string)failureBody["status_code_as_string"]);
+		// A reporter that fails keeps neither the reply nor the other reporters from their work.
 		Assert.All(TestApp.Reporters, reporter => Assert.Contains(reporter.Reports,
 			report => report.Route == "/api/throw/plain" && report.Exception.Message == "Boom"));
 	}
@@ -222,6 +223,13 @@ public class JobTests
 
 		var csv = await Client.GetAsync("/api/custom-content-type");
 		Assert.Equal("text/csv", csv.Content.Headers.ContentType.MediaType);
+
+		// An ignored URL: the result has written its body and sent the headers when the filter resumes.
+		var rawPlain = await Client.GetAsync("/raw/content-type");
+		Assert.Equal("text/plain", rawPlain.Content.Headers.ContentType.MediaType);
+		Assert.Equal("\"text\"", await rawPlain.Content.ReadAsStringAsync());
+		var rawCsv = await Client.GetAsync("/raw/custom-content-type");
+		Assert.Equal("text/csv", rawCsv.Content.Headers.ContentType.MediaType);
 	}
 
 	[Fact]

@@ -35,10 +35,12 @@ public class RuleTests
 		Assert.Equal(-1, (int)logicBody["code"]);
 		Assert.Equal(JTokenType.Null, logicBody["data"].Type);
 
-		// An unmarked error body that is not a JSON object can't be wrapped: it fails as a 500.
+		// An unmarked error body that is not a JSON object keeps its status and goes into data as text.
 		var (notJson, notJsonBody) = await Client.FetchAsync("/api/mvc/conflict");
-		Assert.Equal(HttpStatusCode.InternalServerError, notJson.StatusCode);
-		Assert.Equal(500, (int)notJsonBody["status_code"]);
+		Assert.Equal(HttpStatusCode.Conflict, notJson.StatusCode);
+		Assert.Equal(409, (int)notJsonBody["status_code"]);
+		Assert.Equal("not json", (string)notJsonBody["data"]);
+		Assert.All(TestApp.Reporters, reporter => Assert.DoesNotContain(reporter.Reports, report => report.Route == "/api/mvc/conflict"));
 	}
 
 	[Fact]

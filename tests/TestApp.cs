@@ -30,8 +30,9 @@ public static class TestApp
 {
 	public static readonly RecordingReporter[] Reporters = { new(), new() };
 
-	// Processes every URL but the ignored ones and hands failures to two reporters.
-	public static readonly HttpClient Client = Start(settings => settings.IgnoreUrls = new[] { "^/raw" }, Reporters);
+	// Processes every URL but the ignored ones and hands failures to two reporters and one that fails.
+	public static readonly HttpClient Client = Start(settings => settings.IgnoreUrls = new[] { "^/raw" },
+		Reporters[0], new FailingReporter(), Reporters[1]);
 
 	// Processes only the applied URLs and has no reporter.
 	public static readonly HttpClient ApplyOnlyClient = Start(settings =>
@@ -93,6 +94,12 @@ public sealed class RecordingReporter : IBugReporter
 		Reports.Enqueue((routeName, exception));
 		return Task.CompletedTask;
 	}
+}
+
+public sealed class FailingReporter : IBugReporter
+{
+	public Task ProcessExceptionAsync(string routeName, Exception exception) =>
+		Task.FromException(new InvalidOperationException("Reporter down"));
 }
 
 public class Item
@@ -181,10 +188,10 @@ public class TestController(ItemsDb db) : BaseApiController
 	};
 #pragma warning restore CS0618
 
-	[HttpGet("content-type"), ContentType("text/plain")]
+	[HttpGet("content-type"), HttpGet("/raw/content-type"), ContentType("text/plain")]
 	public ActionResult PlainText() => Responses.Ok("text");
 
-	[HttpGet("custom-content-type"), CustomContentType("text/csv")]
+	[HttpGet("custom-content-type"), HttpGet("/raw/custom-content-type"), CustomContentType("text/csv")]
 	public ActionResult Csv() => Responses.Ok("a,b");
 
 	[HttpGet("selection")]

@@ -165,9 +165,16 @@ public class ApiResponseHandler
 		else
 		{
 			var statusCode = (System.Net.HttpStatusCode)response.StatusCode;
-			// The unmarked body must parse as a JSON object; if it does not, the throw is caught
-			// above and becomes a 500 reply.
-			var data = Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(content);
+			// The unmarked body goes into data as a JSON object, or as its text when it is not one.
+			object data;
+			try
+			{
+				data = Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(content);
+			}
+			catch (Newtonsoft.Json.JsonException)
+			{
+				data = content;
+			}
 
 			var httpResponse = new HttpErrorResponse
 			{
@@ -194,15 +201,22 @@ public class ApiResponseHandler
 		var routeName = path.Value ?? string.Empty;
 		var tasks = new List<Task>();
 
-		foreach (var reporter in reporters)
+		try
 		{
-			// Reporters run concurrently; a failure in any of them fails WhenAll and leaves this
-			// catch block.
-			var task = reporter.ProcessExceptionAsync(routeName, exception);
-			tasks.Add(task);		
-		}
+			foreach (var reporter in reporters)
+			{
+				// Reporters run concurrently; a failure in any of them is dropped here, so the
+				// 500 reply is still written.
+				var task = reporter.ProcessExceptionAsync(routeName, exception);
+				tasks.Add(task);		
+			}
 
-		await Task.WhenAll(tasks);
+			await Task.WhenAll(tasks);
+		}
+		catch (Exception)
+		{
+			// A reporter's own failure is not reported again.
+		}
 	}
 
 	private Task CompleteApiResponseAsync(

@@ -35,9 +35,28 @@ public sealed class CustomContentTypeFilter : IAsyncResultFilter
 
     public async Task OnResultExecutionAsync(ResultExecutingContext context, ResultExecutionDelegate next)
     {
-        // The content type is set after the result has executed, so it overrides whatever the
+        // A result that writes its body sends the headers while it runs, so the content type is then
+        // set just before they go out.
+        var response = context.HttpContext.Response;
+        var resultExecuted = false;
+        response.OnStarting(() =>
+        {
+            if (!resultExecuted) response.ContentType = _contentType;
+            return Task.CompletedTask;
+        });
+
+        // Otherwise it is set after the result has executed, so it overrides whatever the
         // result itself set.
-        var resultContext = await next();
-        resultContext.HttpContext.Response.ContentType = _contentType;
+        ResultExecutedContext resultContext;
+        try
+        {
+            resultContext = await next();
+        }
+        finally
+        {
+            resultExecuted = true;
+        }
+        if (!response.HasStarted)
+            resultContext.HttpContext.Response.ContentType = _contentType;
     }
 }
