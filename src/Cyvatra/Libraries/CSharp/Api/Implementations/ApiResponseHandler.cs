@@ -303,7 +303,7 @@ public class ApiResponseHandler
 		if (string.IsNullOrWhiteSpace(content))
 		{
 			// If nothing - remove body.
-			response.Headers.Add("Content-Length", "0");
+			response.Headers["Content-Length"] = "0";
 		}
 		else
 		{

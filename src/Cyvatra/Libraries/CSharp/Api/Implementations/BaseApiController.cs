@@ -8,10 +8,11 @@ public class BaseApiController : ControllerBase
 {
 	public BaseApiController()
 	{
-		// The factory takes the HttpContext available at construction time.
-		Responses = new ResponsesFactory(HttpContext);
 	}
 
 
-	public ResponsesFactory Responses { get; }
+	private ResponsesFactory _responses;
+
+	// The factory is built on first use, once the framework has given the controller its HttpContext.
+	public ResponsesFactory Responses => _responses ??= new ResponsesFactory(HttpContext);
 }

@@ -67,8 +67,8 @@ public static class SelectResult
     {
         var take = parameters.Take;
 
-        // Zero or negative take falls back to minimumTake; e.g. take 0, minimum 1 gives 1.
-        if (take < 1)
+        // A take below minimumTake is raised to it; e.g. take 0, minimum 1 gives 1.
+        if (take < minimumTake)
         {
             take = minimumTake;
         }

@@ -97,7 +97,7 @@ public static class SelectResult
 		var take = parameters.Take;
 
 		// Can't be less than `N`.
-		if (take < 1)
+		if (take < minimumTake)
 		{
 			take = minimumTake;
 		}
