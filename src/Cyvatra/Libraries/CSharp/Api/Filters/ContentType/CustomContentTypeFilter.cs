@@ -47,16 +47,15 @@ public sealed class CustomContentTypeFilter : IAsyncResultFilter
 
         // Otherwise it is set after the result has executed, so it overrides whatever the
         // result itself set.
-        ResultExecutedContext resultContext;
         try
         {
-            resultContext = await next();
+            await next();
         }
         finally
         {
             resultExecuted = true;
         }
         if (!response.HasStarted)
-            resultContext.HttpContext.Response.ContentType = _contentType;
+            response.ContentType = _contentType;
     }
 }
