@@ -64,7 +64,7 @@ namespace Cyvatra.Libraries.CSharp.Api.Implementations.Accessors
         /// Инициализирует экземпляр класса с проброшенным условным контейнером ошибок
         /// </summary>
         /// <param name="container">Условный контейнер ошибок для проброса</param>
-        public ResultAccessor(LogicErrorContainer container) : this(default, (LogicErrorsSet)container.Errors)
+        public ResultAccessor(LogicErrorContainer container) : this(default, container.Errors)
         {
         }
 

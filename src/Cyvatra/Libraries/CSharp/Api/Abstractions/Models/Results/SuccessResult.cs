@@ -22,9 +22,7 @@ namespace Cyvatra.Libraries.CSharp.Api.Abstractions.Models.Results
         {
             await base.ExecuteResultAsync(context);
 
-            var httpContext = context.HttpContext;
-
-            var response = httpContext.Response;
+            var response = context.HttpContext.Response;
 
             response.ContentType = "application/json";
 
