@@ -91,7 +91,7 @@ public class ApiResponseHandler
 			}
 			// 		2. The request was correct, but could not be processed due to logic errors.
 			//		   Note: Use the `InvalidModelResponseException` exception here.
-			else if (422 == statusCode)
+			else if (StatusCodes.Status422UnprocessableEntity == statusCode)
 			{
 				// Only 422 gets the logic-error envelope; every other non-2xx code becomes an HTTP
 				// error envelope.
@@ -240,7 +240,7 @@ public class ApiResponseHandler
 		var content = response.ToString();
 
 		// Complete response.
-		return CompleteApiResponseAsync(context, 422, defaultBody, content, true);
+		return CompleteApiResponseAsync(context, StatusCodes.Status422UnprocessableEntity, defaultBody, content, true);
 	}
 
 	private Task CompleteApiResponseAsync(

@@ -84,7 +84,7 @@ public class LogicErrorResult : ActionResult
         var httpResponse = context.HttpContext.Response;
         httpResponse.ContentType = "application/json";
         // Always 422 regardless of the error codes; the codes go only into the body.
-        httpResponse.StatusCode = 422;
+        httpResponse.StatusCode = StatusCodes.Status422UnprocessableEntity;
         // The protocol header marks the body as a standard error response for the trace-id and
         // protocol handling.
         httpResponse.MarkAsCyvatra();
