@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Http;
 namespace Cyvatra.Libraries.CSharp.Api.Extensions;
 
 /// <summary>
-/// Расширения для класса контекста сессии
+/// Расширения для класса ответа сервера
 /// </summary>
 internal static class HttpResponse_Extensions
 {
@@ -24,7 +24,7 @@ internal static class HttpResponse_Extensions
     internal static void MarkAsCyvatra(this HttpResponse response) => response.Headers.Add(_cyvatraProtocolHeader, _cyvatraProtocolVersion);
 
     /// <summary>
-    /// Отменяет marking ответа сервера как соответствующего протоколу
+    /// Снимает с ответа сервера отметку о соответствии протоколу
     /// </summary>
     /// <param name="response">Ответ сервера</param>
     internal static void UnmarkAsCyvatra(this HttpResponse response)

@@ -90,7 +90,7 @@ public class ApiResponseHandler
 				await CompleteApiResponseAsync(context, statusCode, defaultBody, content, false);
 			}
 			// 		2. The request was correct, but could not be processed due to logic errors.
-			//		   Note: Use the `InvalidModelResponseException` exception here.
+			//		   Note: Use the `LogicErrorResponseException` exception here.
 			else if (StatusCodes.Status422UnprocessableEntity == statusCode)
 			{
 				// Only 422 gets the logic-error envelope; every other non-2xx code becomes an HTTP
@@ -287,7 +287,7 @@ public class ApiResponseHandler
 		response.Body = body;
 		response.StatusCode = statusCode;
 
-		// Update `Content-Type' în response against `application/json`.
+		// Update `Content-Type' in response against `application/json`.
 		if (string.IsNullOrWhiteSpace(response.ContentType) || needChangeContentType)
 		{
 			response.ContentType = "application/json";
